@@ -174,7 +174,7 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType { Error, Log }
+    public enum LogType { Error }
 
     public static class Application
     {
