@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)                         //Уничтожает обьект вместе с дочерними
         {
-            obj.destroyed = true;
             foreach (Component c in ((GameObject)obj).GetComponentsInChildren<Component>())
                 c.destroyed = c.gameObject.destroyed = true;
         }
