@@ -35,11 +35,6 @@ foreach (string client in args)
         continue;
     foreach (PlayerObject p in room.players.ToArray())
         p.connection.Raise(new PlayerReadyEvent { token = "web-" + p.nick });
-    if (room.players.Count < 2)
-    {
-        Console.WriteLine("Room " + room.roomId + " not built while another room waits: " + parts[0] + " dropped");
-        continue;
-    }
     foreach (PlayerObject p in room.players)
     {
         p.connection.Raise(new CreateSyncerEvent());

@@ -126,6 +126,7 @@ public class ServerTests : System.IDisposable
         foreach (BoltEntity entity in new[] { room.ball, room.leftGate, room.rightGate, left.player, right.player })
             Assert.True(entity.scope.ToHashSet().SetEquals(room.players.Select(o => o.connection)));
 
+        Join("dave", "g3");                             //Ждет соперника, комната не построена
         GameRoom second = Game("g2");
         foreach (PlayerObject plr in second.players)
             Assert.True(Ignored(plr.player, left.player) && Ignored(plr.player, room.ball) && Ignored(plr.player, room.leftGate));
@@ -147,6 +148,7 @@ public class ServerTests : System.IDisposable
     public void Leave_TellsTheOtherAndBackendThenLastLeaveDeletesRoom()
     {
         server = ServerScene.Load(false);
+        Join("carol", "g1").Disconnect();               //Уходит, не дождавшись соперника
         GameRoom room = Game("g1");
         PlayerObject leaver = room.players[0], other = room.players[1];
         leaver.connection.Disconnect();

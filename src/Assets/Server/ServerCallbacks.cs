@@ -137,7 +137,7 @@ public class ServerCallbacks : GlobalEventListener
         GameRoom rm = PlayersRegistry.FindRoomByPlayer(plr);                            //Комната, в которой был игрок
         if (rm == null)
             return;
-        if (!rm.ended)                                                                  //Если игра не окончена
+        if (!rm.ended && rm.players.Count == 2)                                         //Если игра не окончена и соперник в комнате
         {
             BoltConnection winner = rm.players.Find(plr2 => plr2.connection != connection).connection;  //Подключение игрока, который говорит об отключении соперника
             RemoveRoomEvent evnt = RemoveRoomEvent.Create(winner);
@@ -244,7 +244,7 @@ public class ServerCallbacks : GlobalEventListener
                 rplr.player.SetScope(rroom.players[0].connection, true);
                 for (int j = 0; j < PlayersRegistry.rooms.Count; j++)
                 {
-                    if (PlayersRegistry.rooms[j] != rroom)
+                    if (PlayersRegistry.rooms[j] != rroom && PlayersRegistry.rooms[j].leftGate != null)   //Другая комната, уже построенная
                     {
                         for (int k = 0; k < PlayersRegistry.rooms[j].players.Count; k++)
                         {
@@ -315,7 +315,8 @@ public class ServerCallbacks : GlobalEventListener
                         }
                         foreach (Collider2D col in rroom.leftGate.transform.transform.GetComponentsInChildren<Collider2D>())
                         {
-                            Physics2D.IgnoreCollision(col, PlayersRegistry.rooms[j].ball.GetComponent<Collider2D>());
+                            if (PlayersRegistry.rooms[j].ball != null)
+                                Physics2D.IgnoreCollision(col, PlayersRegistry.rooms[j].ball.GetComponent<Collider2D>());
                             foreach (PlayerObject plr in PlayersRegistry.rooms[j].players)
                             {
                                 foreach (GameObject go in plr.player.GetComponent<scr_playerController>().objWithColliders)
@@ -329,7 +330,8 @@ public class ServerCallbacks : GlobalEventListener
                         }
                         foreach (Collider2D col in rroom.rightGate.transform.transform.GetComponentsInChildren<Collider2D>())
                         {
-                            Physics2D.IgnoreCollision(col, PlayersRegistry.rooms[j].ball.GetComponent<Collider2D>());
+                            if (PlayersRegistry.rooms[j].ball != null)
+                                Physics2D.IgnoreCollision(col, PlayersRegistry.rooms[j].ball.GetComponent<Collider2D>());
                             foreach (PlayerObject plr in PlayersRegistry.rooms[j].players)
                             {
                                 foreach (GameObject go in plr.player.GetComponent<scr_playerController>().objWithColliders)
